@@ -1,0 +1,7 @@
+namespace Sage.HubService
+{
+  public static class tsAppShellMessages
+  {
+    public const string EXECUTE_TASK = "EXECUTE_TASK";
+  }
+}
