@@ -69,6 +69,7 @@ namespace Example
     [STAThread]
     public static void Main()
     {
+      Application.ThreadException += (s, e) => Console.WriteLine(e.Exception);
       Application.Run(new MainForm());
     }
   }

@@ -133,7 +133,8 @@ namespace Syncfusion.Windows.Forms.Grid
 
     private void SizeColumnsToContent()
     {
-      using (Graphics g = _grid.CreateGraphics())
+      using (Bitmap bitmap = new Bitmap(1, 1))
+      using (Graphics g = Graphics.FromImage(bitmap))
         for (int col = 1; col <= _grid.ColCount; col++)
         {
           float width = g.MeasureString(_grid[0, col].Text, Font).Width;

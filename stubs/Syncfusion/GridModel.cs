@@ -150,9 +150,10 @@ namespace Syncfusion.Windows.Forms.Grid
 
     public IGraphicsProvider GetGraphicsProvider() { return this; }
 
+    /// <summary>Measures as the screen does, without making the grid's window.</summary>
     Graphics IGraphicsProvider.Graphics
     {
-      get { return _graphics ?? (_graphics = Owner.CreateGraphics()); }
+      get { return _graphics ?? (_graphics = Graphics.FromImage(new Bitmap(1, 1))); }
     }
   }
 

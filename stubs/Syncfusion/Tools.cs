@@ -102,7 +102,8 @@ namespace Syncfusion.Windows.Forms.Tools
     protected override void OnLayout(LayoutEventArgs levent)
     {
       base.OnLayout(levent);
-      using (Graphics g = CreateGraphics())
+      using (Bitmap bitmap = new Bitmap(1, 1))
+      using (Graphics g = Graphics.FromImage(bitmap))
         Layout(g);
     }
 
