@@ -15,6 +15,7 @@ namespace Syncfusion.Windows.Forms.Grid
   {
     private readonly ListGrid _grid;
     private int _selectedIndex = -1;
+    private bool _changingIndex;
     private IBindingList _boundList;
 
     public GridListControl()
@@ -52,7 +53,8 @@ namespace Syncfusion.Windows.Forms.Grid
       {
         if (Items == null || value >= Items.Count)
           value = -1;
-        if (value == _selectedIndex)
+        // The base class moves its position back into SelectedIndex while it is being changed.
+        if (value == _selectedIndex || _changingIndex)
           return;
         _selectedIndex = value;
         _grid.Model.Selections.Ranges.Clear();
@@ -64,8 +66,16 @@ namespace Syncfusion.Windows.Forms.Grid
           _grid.ScrollCellInView(value + 1, 1);
         }
         _grid.Invalidate();
-        OnSelectedIndexChanged(EventArgs.Empty);
-        OnSelectedValueChanged(EventArgs.Empty);
+        _changingIndex = true;
+        try
+        {
+          OnSelectedIndexChanged(EventArgs.Empty);
+          OnSelectedValueChanged(EventArgs.Empty);
+        }
+        finally
+        {
+          _changingIndex = false;
+        }
       }
     }
 

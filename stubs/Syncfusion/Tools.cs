@@ -244,7 +244,7 @@ namespace Syncfusion.Windows.Forms.Tools
 
     public object SelectedValue
     {
-      get { return _listControl == null ? null : _listControl.SelectedValue; }
+      get { return _listControl == null || _listControl.SelectedIndex < 0 ? null : _listControl.SelectedValue; }
       set
       {
         if (value == null || value == DBNull.Value)
@@ -283,6 +283,15 @@ namespace Syncfusion.Windows.Forms.Tools
         Text = SelectedItemText;
       if (selectText)
         TextBox.SelectAll();
+    }
+
+    /// <summary>Text that is an item's text selects that item.</summary>
+    protected override void OnTextChanged(EventArgs e)
+    {
+      int index = FindItem(Text);
+      if (index >= 0 && index != _listControl.SelectedIndex)
+        _listControl.SelectedIndex = index;
+      base.OnTextChanged(e);
     }
 
     protected override void OnDropDown(EventArgs e)
