@@ -80,7 +80,6 @@ namespace Syncfusion.Windows.Forms.Tools
       Location = owner.PointToScreen(new Point(0, owner.Height));
       Owner = owner.FindForm();
       Show();
-      content.Refresh();
       MessageFilterEntryHelper.AddMessageFilter(this, false);
     }
 
