@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Linq;
 
 namespace Sage.Windows.Forms.SyncfusionExtensions
 {
@@ -33,20 +34,13 @@ namespace Sage.Windows.Forms.SyncfusionExtensions
     public void Sort(string column, ListSortDirection direction)
     {
       IComparer comparer = (IComparer) _comparers[column] ?? Comparer.Default;
-      List<DataRowView> rows = new List<DataRowView>(Items);
-      Comparison<DataRowView> compare = (a, b) => comparer.Compare(ValueOf(a, column), ValueOf(b, column));
-      List<int> order = new List<int>(rows.Count);
+      IComparer<object> values = Comparer<object>.Create(comparer.Compare);
+      // OrderBy and OrderByDescending are stable.
+      List<DataRowView> rows = (direction == ListSortDirection.Descending
+        ? Items.OrderByDescending(row => ValueOf(row, column), values)
+        : Items.OrderBy(row => ValueOf(row, column), values)).ToList();
       for (int i = 0; i < rows.Count; i++)
-        order.Add(i);
-      order.Sort((a, b) =>
-      {
-        int result = compare(rows[a], rows[b]);
-        if (direction == ListSortDirection.Descending)
-          result = -result;
-        return result != 0 ? result : a.CompareTo(b);
-      });
-      for (int i = 0; i < order.Count; i++)
-        Items[i] = rows[order[i]];
+        Items[i] = rows[i];
       ResetBindings();
     }
 

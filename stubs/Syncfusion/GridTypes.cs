@@ -98,7 +98,7 @@ namespace Syncfusion.Windows.Forms.Grid
 
     public static Rectangle RemoveMargins(Rectangle rect, GridMargins margins)
     {
-      return new Rectangle(rect.Left + margins.Left, rect.Top + margins.Top, RemoveMargins(rect.Size, margins).Width, RemoveMargins(rect.Size, margins).Height);
+      return new Rectangle(new Point(rect.Left + margins.Left, rect.Top + margins.Top), RemoveMargins(rect.Size, margins));
     }
   }
 
