@@ -93,7 +93,8 @@ namespace Tests
     public void RequeryRebindsResortsAndRestoresTheSavedValue() => Ui.Run(form =>
     {
       GridListControl list = List(form.Combo);
-      form.Combo.SavedValue = "North";
+      form.Combo.DroppedDown = true;
+      Ui.Click(list.Grid, Center(list.Grid, 4, 2));
       form.Provider.Requery();
       Assert.Equal(new[] { "C", "E", "N", "NE", "R1", "S", "SW", "W" }, Column(list, 1));
       Assert.Equal("North", form.Combo.Text);

@@ -11,6 +11,12 @@ namespace Sage.Windows.Forms.SyncfusionExtensions
   /// </summary>
   public class ComboBoxExt1 : ComboBoxBase
   {
+    public ComboBoxExt1()
+    {
+      // The committed text is saved: a pick from the list here, validated text in OnValidated.
+      SelectionChangeCommitted += (s, e) => SavedValue = Text;
+    }
+
     public string SavedValue { get; set; }
     public bool AllowNull { get; set; }
     public bool AutoCompleteEnabled { get; set; } = true;
@@ -89,6 +95,12 @@ namespace Sage.Windows.Forms.SyncfusionExtensions
       if (AllowNull && Text.Length == 0 && ListControl != null)
         ListControl.SelectedIndex = -1;
       base.OnTextChanged(e);
+    }
+
+    protected override void OnValidated(EventArgs e)
+    {
+      SavedValue = Text;
+      base.OnValidated(e);
     }
 
     protected override void OnReadOnlyChanged()
