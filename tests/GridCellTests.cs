@@ -163,6 +163,23 @@ namespace Tests
       Ui.Pump(500);
       Assert.True(form.Grid.CurrentCell.IsEditing);
       Assert.Equal("West", Combo(form).Text);
+
+      Assert.True(form.Grid.CurrentCell.MoveTo(2, 2));
+      form.Grid.Focus();
+      Ui.Pump();
+      Ui.HoldKeys('e');
+      Assert.True(form.Grid.CurrentCell.IsEditing);
+      Assert.Equal("East", Combo(form).Text);
+    });
+
+    [Fact]
+    public void CtrlVOnACellNotBeingEditedSavesTheText() => Ui.Run(form =>
+    {
+      form.Grid.CurrentCell.MoveTo(1, 2);
+      form.Grid.Focus();
+      Clipboard.SetText(" west ");
+      Ui.HoldKeys(0xffe3 /* Control_L */, 'v');
+      Assert.Equal("W", form.Offices.Rows[0]["Region"]);
     });
   }
 }

@@ -51,12 +51,29 @@ namespace Tests
     [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
     [DllImport("libX11.so.6")] private static extern int XSetInputFocus(IntPtr display, IntPtr window, int revertTo, IntPtr time);
     [DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
+    [DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, UIntPtr keysym);
+    [DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
+    [DllImport("libXtst.so.6")] private static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool isPress, UIntPtr delay);
 
     /// <summary>Gives the form the X input focus, as a window manager would on a click.</summary>
     private static void Focus(Form form)
     {
       IntPtr display = XOpenDisplay(IntPtr.Zero);
       XSetInputFocus(display, form.Handle, 1, IntPtr.Zero);
+      XCloseDisplay(display);
+      Pump();
+    }
+
+    /// <summary>Presses keys (X keysyms) through the X server and holds them a moment, as a person does.</summary>
+    public static void HoldKeys(params uint[] keysyms)
+    {
+      IntPtr display = XOpenDisplay(IntPtr.Zero);
+      foreach (uint keysym in keysyms)
+        XTestFakeKeyEvent(display, XKeysymToKeycode(display, (UIntPtr) keysym), true, UIntPtr.Zero);
+      XFlush(display);
+      Pump(500);
+      for (int i = keysyms.Length - 1; i >= 0; i--)
+        XTestFakeKeyEvent(display, XKeysymToKeycode(display, (UIntPtr) keysyms[i]), false, UIntPtr.Zero);
       XCloseDisplay(display);
       Pump();
     }
