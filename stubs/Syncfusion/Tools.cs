@@ -23,7 +23,7 @@ namespace Syncfusion.Windows.Forms.Tools
   public class ComboDropDown : Control
   {
     private readonly EditBox _textBox;
-    private readonly Control _button = new Control();
+    private readonly Control _button = new Control { TabStop = false };
     private readonly PopupControlContainer _popupContainer = new PopupControlContainer();
     private Control _popupControl;
     private int _dropDownWidth = -1;
@@ -33,7 +33,7 @@ namespace Syncfusion.Windows.Forms.Tools
     {
       _textBox = new EditBox(this) { BorderStyle = BorderStyle.None };
       _button.Paint += (s, e) => ControlPaint.DrawComboButton(e.Graphics, _button.ClientRectangle, ButtonState.Normal);
-      _button.MouseDown += (s, e) => { DroppedDown = !DroppedDown; };
+      _button.MouseDown += (s, e) => { DroppedDown = !DroppedDown; _textBox.Focus(); };
       Controls.Add(_textBox);
       Controls.Add(_button);
       _textBox.TextChanged += (s, e) => OnTextChanged(e);
