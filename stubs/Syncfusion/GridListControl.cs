@@ -108,8 +108,6 @@ namespace Syncfusion.Windows.Forms.Grid
       _selectedIndex = -1;
       _grid.Model.Selections.Ranges.Clear();
       _grid.Model.ResetStyles();
-      if (AutoSizeColumns)
-        SizeColumnsToContent();
       _grid.UpdateScrollBar();
       _grid.Invalidate();
     }
@@ -118,6 +116,9 @@ namespace Syncfusion.Windows.Forms.Grid
     {
       base.OnDataSourceChanged(e);
       SetItemsCore(Items);
+      // Columns fit their content when a source is bound, not when the bound list re-sorts.
+      if (AutoSizeColumns)
+        SizeColumnsToContent();
     }
 
     protected override void OnDisplayMemberChanged(EventArgs e)
