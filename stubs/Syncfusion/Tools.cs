@@ -33,7 +33,7 @@ namespace Syncfusion.Windows.Forms.Tools
     {
       _textBox = new EditBox(this) { BorderStyle = BorderStyle.None };
       _button.Paint += (s, e) => ControlPaint.DrawComboButton(e.Graphics, _button.ClientRectangle, ButtonState.Normal);
-      _button.MouseDown += (s, e) => { DroppedDown = !DroppedDown; _textBox.Focus(); };
+      _button.MouseDown += (s, e) => { DroppedDown = !DroppedDown; };
       Controls.Add(_textBox);
       Controls.Add(_button);
       _textBox.TextChanged += (s, e) => OnTextChanged(e);
@@ -83,6 +83,8 @@ namespace Syncfusion.Windows.Forms.Tools
         {
           OnDropDown(EventArgs.Empty);
           _popupContainer.ShowPopup(this, _popupControl);
+          // The popup window takes the focus when shown; the text box keeps the list's keys.
+          _textBox.Focus();
         }
         else
           _popupContainer.HidePopup(PopupCloseType.Deactivated);
