@@ -31,14 +31,14 @@ void keybd_event(unsigned char vk, unsigned char scan, uint32_t flags, uintptr_t
     return;
   if (sym != NoSymbol) {
     KeyCode code = XKeysymToKeycode(display, sym);
+    Bool press = (flags & KEYEVENTF_KEYUP) ? False : True;
     char keys[32];
-    XQueryKeymap(display, keys);
     /* A key the user still holds would not be pressed again: it is released first, as
      * Windows repeats a key that is down. */
-    if (code != 0 && !(flags & KEYEVENTF_KEYUP) && (keys[code / 8] & (1 << (code % 8))))
+    if (code != 0 && press && XQueryKeymap(display, keys) && (keys[code / 8] & (1 << (code % 8))))
       XTestFakeKeyEvent(display, code, False, CurrentTime);
     if (code != 0)
-      XTestFakeKeyEvent(display, code, (flags & KEYEVENTF_KEYUP) ? False : True, CurrentTime);
+      XTestFakeKeyEvent(display, code, press, CurrentTime);
   }
   XFlush(display);
   XCloseDisplay(display);
