@@ -68,12 +68,13 @@ namespace Tests
     public static void HoldKeys(params uint[] keysyms)
     {
       IntPtr display = XOpenDisplay(IntPtr.Zero);
-      foreach (uint keysym in keysyms)
-        XTestFakeKeyEvent(display, XKeysymToKeycode(display, (UIntPtr) keysym), true, UIntPtr.Zero);
+      byte[] codes = Array.ConvertAll(keysyms, keysym => XKeysymToKeycode(display, (UIntPtr) keysym));
+      foreach (byte code in codes)
+        XTestFakeKeyEvent(display, code, true, UIntPtr.Zero);
       XFlush(display);
       Pump(500);
-      for (int i = keysyms.Length - 1; i >= 0; i--)
-        XTestFakeKeyEvent(display, XKeysymToKeycode(display, (UIntPtr) keysyms[i]), false, UIntPtr.Zero);
+      for (int i = codes.Length - 1; i >= 0; i--)
+        XTestFakeKeyEvent(display, codes[i], false, UIntPtr.Zero);
       XCloseDisplay(display);
       Pump();
     }
