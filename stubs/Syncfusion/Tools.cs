@@ -178,7 +178,7 @@ namespace Syncfusion.Windows.Forms.Tools
 
       protected override bool IsInputKey(Keys keyData)
       {
-        return _owner.DroppedDown && (keyData == Keys.Enter || keyData == Keys.Escape) || base.IsInputKey(keyData);
+        return _owner.DroppedDown && (keyData == Keys.Enter || keyData == Keys.Escape) || keyData == (Keys.Alt | Keys.Down) || base.IsInputKey(keyData);
       }
 
       protected override void OnKeyDown(KeyEventArgs e)
