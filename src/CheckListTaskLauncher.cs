@@ -83,9 +83,9 @@ namespace Sage.Windows.Forms.CRE.Controls
         return;
         
       var originalPage = string.Empty;
-      // The origin is optional. When the working set lacks it, or it is empty, the page name
-      // itself is used as the URL.
-      if (_wSet.Contains("CheckListFileOrigin"))
+      // The origin is optional. When there is no working set, or it lacks the origin, or the
+      // origin is empty, the page name itself is used as the URL.
+      if (_wSet != null && _wSet.Contains("CheckListFileOrigin"))
         originalPage = (string)_wSet.GetValue("CheckListFileOrigin");
 
       // With a known origin, the origin and page are filled into the ChecklistPageURL resource

@@ -22,11 +22,13 @@ namespace Tests
       ws.SetValue("CheckListFileOrigin", "http://localhost/lists");
       launcher.LaunchPage("b.htm", "B");
       launcher.LaunchPage("", "empty");
+      new CheckListTaskLauncher(shell).LaunchPage("c.htm", "C");
 
       Assert.Equal(new[]
       {
         "<Message Type=\"EXECUTE_TASK\"><DesktopWebLink Page=\"a.htm\" URL=\"a.htm\" Title=\"A\" /></Message>",
-        "<Message Type=\"EXECUTE_TASK\"><DesktopWebLink Page=\"b.htm\" URL=\"http://localhost/lists/b.htm\" Title=\"B\" /></Message>"
+        "<Message Type=\"EXECUTE_TASK\"><DesktopWebLink Page=\"b.htm\" URL=\"http://localhost/lists/b.htm\" Title=\"B\" /></Message>",
+        "<Message Type=\"EXECUTE_TASK\"><DesktopWebLink Page=\"c.htm\" URL=\"c.htm\" Title=\"C\" /></Message>"
       }, messages);
       Assert.Throws<ArgumentNullException>(() => launcher.LaunchPage(null, "null"));
     }
