@@ -128,6 +128,14 @@ namespace Sage.Windows.Forms.CRE.Controls
 						this._combo.Dispose();
 					if (this._comboAgent != null)
 						this._comboAgent.Dispose();
+					GridDataBoundGrid dbg = this.Grid as GridDataBoundGrid;
+					if (dbg != null)
+					{
+						dbg.Binder.EditModeChanged -= new System.EventHandler(Binder_EditModeChanged);
+						dbg.CurrentCellMoving -= new GridCurrentCellMovingEventHandler(dbg_CurrentCellMoving);
+						dbg.CurrentCellMoved -= new GridCurrentCellMovedEventHandler(dbg_CurrentCellMoved);
+						dbg.CurrentCellMoveFailed -= new GridCurrentCellMoveFailedEventHandler(dbg_CurrentCellMoveFailed);
+					}
 					// The message filter is removed here too, in case the renderer is disposed
 					// while it is still registered.
 					MessageFilterEntryHelper.RemoveMessageFilter(this);
@@ -773,7 +781,7 @@ namespace Sage.Windows.Forms.CRE.Controls
 			if (!e.Handled && Control.ModifierKeys == Keys.None)
 			{
 				// if its not  a character, we must want to change active state
-				if (!char.IsControl(Convert.ToChar(e.KeyValue)))
+				if (!char.IsControl(Convert.ToChar(e.KeyValue)) || e.KeyCode == Keys.Back)
 				{
 					// F1 to F9, apart from F2, start editing and send the key on to the combo. The
 					// tail comment says F4 opens the list. F2 switches between beginning and
@@ -881,7 +889,7 @@ namespace Sage.Windows.Forms.CRE.Controls
 					GridCellLayout layout = this.GetCellLayout(this.RowIndex, this.ColIndex, this.Grid.Model[this.RowIndex, this.ColIndex]);
 					this.InitializeCombo(this.Grid.Model[this.RowIndex, this.ColIndex], layout.ClientRectangle, this.ColIndex);
 					this._combo.Focus();
-					PressKey(Convert.ToChar(e.KeyValue), true);
+					PressKey(Convert.ToChar((int) e.KeyCode), true);
 				}
 			}
 			else if (!e.Handled && Control.ModifierKeys == Keys.Control && e.KeyCode == Keys.V
@@ -905,6 +913,10 @@ namespace Sage.Windows.Forms.CRE.Controls
 				keyCode = s2[0];
 			}
 			
+			// A character beyond the byte range has no virtual key, so it cannot be pressed again.
+			if (keyCode > byte.MaxValue)
+				return;
+
 			// Scan code - courtesy of MSDN:
 			//	Specifies a hardware scan code for the key. 
 			//	If dwFlags specifies KEYEVENTF_UNICODE, wScan specifies a Unicode character which is to be sent to the foreground application. 

@@ -93,6 +93,11 @@ namespace Tests
       Assert.True(form.Grid.CurrentCell.IsEditing);
       Key(form, Keys.F2);
       Assert.False(form.Grid.CurrentCell.IsEditing);
+
+      form.Grid.Focus();
+      Ui.HoldKeys(0xffe9 /* Alt_L */, 0xff54 /* Down */);
+      Assert.True(form.Grid.CurrentCell.IsEditing);
+      Assert.True(Combo(form).DroppedDown);
     });
 
     [Fact]
@@ -170,6 +175,11 @@ namespace Tests
       Ui.HoldKeys('e');
       Assert.True(form.Grid.CurrentCell.IsEditing);
       Assert.Equal("East", Combo(form).Text);
+
+      Assert.True(form.Grid.CurrentCell.MoveTo(3, 2));
+      form.Grid.Focus();
+      Ui.Raise(form.Grid, "OnKeyPress", new KeyPressEventArgs('\u0416'));
+      Assert.True(form.Grid.CurrentCell.IsEditing);
     });
 
     [Fact]
