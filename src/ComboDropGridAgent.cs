@@ -308,10 +308,11 @@ namespace Sage.Windows.Forms.CRE.Controls
 					// defaultColWidth keeps the value from the last visible column, and that value
 					// becomes the minimum for the last column in AdjustLastColumnWidth.
 					defaultColWidth = GetDefaultColumnWidth( gridList , provider , c, g);
-					// The maximum is never below the default width. For example, a default width
-					// of 60 and a 'W' maximum of 0 give a limit of 60.
-					int maxWidth = Math.Max(
-						GetMaxRequiredColumnWidth( gridList , provider , c, g) , defaultColWidth);
+					// A given maximum is never below the default width; a maximum of 0 stays 0,
+					// which means no limit.
+					int maxWidth = GetMaxRequiredColumnWidth( gridList , provider , c, g);
+					if ( maxWidth > 0 )
+						maxWidth = Math.Max( maxWidth , defaultColWidth );
 					// The grid's current, auto-sized width is the starting point, then it is held
 					// between the default width and the maximum width.
 					neededWidth = gridList.Grid.GetColWidth(c);
