@@ -35,10 +35,11 @@ void keybd_event(unsigned char vk, unsigned char scan, uint32_t flags, uintptr_t
     char keys[32];
     /* A key the user still holds would not be pressed again: it is released first, as
      * Windows repeats a key that is down. */
-    if (code != 0 && press && XQueryKeymap(display, keys) && (keys[code / 8] & (1 << (code % 8))))
-      XTestFakeKeyEvent(display, code, False, CurrentTime);
-    if (code != 0)
+    if (code != 0) {
+      if (press && XQueryKeymap(display, keys) && (keys[code / 8] & (1 << (code % 8))))
+        XTestFakeKeyEvent(display, code, False, CurrentTime);
       XTestFakeKeyEvent(display, code, press, CurrentTime);
+    }
   }
   XFlush(display);
   XCloseDisplay(display);
