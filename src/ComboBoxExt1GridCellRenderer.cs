@@ -414,7 +414,7 @@ namespace Sage.Windows.Forms.CRE.Controls
 		{
 			// Temporarily clear the The Forms control CauseValidation event if we are exiting
 			//   the grid with a tabstop move, so OnValidating will not be called on the
-			//   this._combobox.  This allows focus to move back to the grid without hitting the
+			//   combobox.  This allows focus to move back to the grid without hitting the
 			//   error condition in the base.OnSaveContents.  Without this, base.OnSaveContents tries to
 			//   focus the grid but is unable to because there is no current cell anymore.
 			this._bInMove = true;
@@ -783,12 +783,11 @@ namespace Sage.Windows.Forms.CRE.Controls
 				// if its not  a character, we must want to change active state
 				if (!char.IsControl(Convert.ToChar(e.KeyValue)) || e.KeyCode == Keys.Back)
 				{
-					// F1 to F9, apart from F2, start editing and send the key on to the combo. The
-					// tail comment says F4 opens the list. F2 switches between beginning and
-					// ending the edit.
+					// F1 to F9, apart from F2, start editing and send the key on to the combo; F4
+					// opens the list. F2 switches between beginning and ending the edit.
 					if (e.KeyCode >= Keys.F1 && e.KeyCode <= Keys.F9)
 					{
-						if (e.KeyCode == Keys.F2 && e.KeyCode <= Keys.F2)
+						if (e.KeyCode == Keys.F2)
 						{
 							e.Handled = true;
 							if (this.CurrentCell.IsEditing)
@@ -881,7 +880,7 @@ namespace Sage.Windows.Forms.CRE.Controls
 				    }
 				}
 			}
-			else if (!e.Handled && Control.ModifierKeys == Keys.Alt && e.KeyCode == Keys.Down)	// F4 and ALT-DownArrow both open the this._combobox
+			else if (!e.Handled && Control.ModifierKeys == Keys.Alt && e.KeyCode == Keys.Down)	// F4 and ALT-DownArrow both open the combobox
 			{
 				if (this.CurrentCell.BeginEdit())
 				{
@@ -999,7 +998,7 @@ namespace Sage.Windows.Forms.CRE.Controls
 				//    case that causes combobox.Focus() to clip the first two chars of its editable text if one clicks on the
 				//    DropDownButton of the combo.
 				//
-				if (((object)this._combo).Equals(mouseOverControl))
+				if (this._combo.Equals(mouseOverControl))
 					return false;
 
 				// A click on any control outside the combo, its popup or its parent ends the edit.
@@ -1031,19 +1030,19 @@ namespace Sage.Windows.Forms.CRE.Controls
 			// The popup control and the combo's parent count as related, so clicking the drop-down
 			// button or the list does not end the edit. With askPopupParent set, any control
 			// inside the parent counts as well.
-			return ((object)control == (object)this._combo
+			return (control == this._combo
 				|| this._combo.Contains(control)
-				|| (object)control == (object)this._combo.Parent
+				|| control == this._combo.Parent
 				//
 				// Feature, not a bug : Control can not contain itself (as shown above) yet easy digging reveals that
 				// combobox.Contains(combobox.PopupControl) == true so clicking the drop down button
 				// keeps the focus on the cell.
 				//
-				|| (object)control == (object) this._combo.PopupControl
+				|| control == this._combo.PopupControl
 				|| (this._combo.PopupControl.Contains(control))
 				|| (askPopupParent 
 					&& control != null && this._combo.Parent != null
-					&& ((((object)control == (object)this._combo.Parent)
+					&& (((control == this._combo.Parent)
 						|| this._combo.Parent.Contains(control)))
 					));
 		}
