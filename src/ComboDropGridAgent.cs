@@ -293,9 +293,9 @@ namespace Sage.Windows.Forms.CRE.Controls
 		{
 			GridListControl gridList = (GridListControl) combo.ListControl;
 			ArrayList newColWidths = new ArrayList( gridList.Grid.ColCount );
-			// Starts at 4 so the total includes a few pixels beyond the sum of the visible column
-			// widths.
-			int neededColWidth = 4;
+			// Starts at the borders' width, which the total includes beyond the sum of the visible
+			// column widths.
+			int neededColWidth = bordersWidth;
 			int defaultColWidth = 0;
 
 			IListDataProvider provider = GetDataProvider(combo);
@@ -435,7 +435,7 @@ namespace Sage.Windows.Forms.CRE.Controls
 		/// <returns></returns>
 		private static int GetHeaderColumnWidth(GridListControl gridList , int colIndex, Graphics g)
 		{
-			GridStyleInfo style = (gridList.Grid).GetViewStyleInfo(0, colIndex);
+			GridStyleInfo style = gridList.Grid.GetViewStyleInfo(0, colIndex);
 
 			int headerWidth = Convert.ToInt32(g.MeasureString(style.Text, style.GdipFont).Width);
 			// Space is added for the sort arrow drawn by the column header cell model.
@@ -548,10 +548,9 @@ namespace Sage.Windows.Forms.CRE.Controls
 				SetSortColumn(grid , e.ColIndex);
 
 				// Fire off a repaint of only the header row with sorting header styling.
-				Rectangle rct = new Rectangle();
 				// Only the header row is repainted, to redraw the sort arrows; the data rows are
 				// redrawn by the view's own change.
-				rct = grid.ViewLayout.RangeInfoToRectangle( GridRangeInfo.Cells( 0 ,
+				Rectangle rct = grid.ViewLayout.RangeInfoToRectangle( GridRangeInfo.Cells( 0 ,
 					0 , 0 , grid.ColCount ) , GridCellSizeKind.ActualSize);
 				grid.Invalidate( rct );
 				grid.Update();
@@ -643,10 +642,10 @@ namespace Sage.Windows.Forms.CRE.Controls
 		{
 			ComboBoxExt1 combo = (ComboBoxExt1) sender;
 			Point pt = combo.ListControl.PointToClient(args.MouseClickPoint);
-			int nCol = ((GridListControl) combo.ListControl).IndexFromPoint( pt );
+			int nRow = ((GridListControl) combo.ListControl).IndexFromPoint( pt );
 			// IndexFromPoint returns -1 when the click is not on a data row, such as the header or
 			// empty space below the rows.
-			if (nCol == -1)
+			if (nRow == -1)
 				args.Cancel = true;
 		}
 
@@ -755,8 +754,8 @@ namespace Sage.Windows.Forms.CRE.Controls
 			int iHeaderHeight = gridList.Grid.DefaultRowHeight + bordersWidth;
 			for (int currColumn = 1; currColumn <= gridList.Grid.ColCount; currColumn++)
 			{
-				GridStyleInfo style1 = gridList.Grid.GetViewStyleInfo( 0 , currColumn );
-				iHeaderHeight = Math.Max( iHeaderHeight , GetHeaderCellHeight(gridList.Grid , currColumn , style1 , g ) );
+				GridStyleInfo style = gridList.Grid.GetViewStyleInfo( 0 , currColumn );
+				iHeaderHeight = Math.Max( iHeaderHeight , GetHeaderCellHeight(gridList.Grid , currColumn , style , g ) );
 			}
 			
 			// Apply the row height.
@@ -790,19 +789,19 @@ namespace Sage.Windows.Forms.CRE.Controls
 				if (style.Tag is ListSortDirection)
 				{
 					// Reserves 12 pixels of width for the sort arrow on the sorted column.
-					int sortColumnSpottyMarginCharacter = 12;
-					actualClientSize.Width -= sortColumnSpottyMarginCharacter;
+					int sortArrowWidth = 12;
+					actualClientSize.Width -= sortArrowWidth;
 				}
 
 				// Is the width of the text > or < the width of the cell?
 				if ( size.Width > actualClientSize.Width )
 				{
-					int headerLineSpottyMargin = 2;
+					int headerLineMargin = 2;
 					// Default to no restraint for wrapping the text b/c we want the MeasureString call
 					// to simulate the text's wrapping is as close as possible to our display's wrapping.
 					// Some sub-optimal Syncfusion code results in the initial returned size.Width being
 					// wider than our column allows, and therefore it doesn't wrap correctly (small margin issue).
-					int iTotalCellLength = grid.DefaultRowHeight * style.Text.Length + (style.Text.Length - 1) * headerLineSpottyMargin;
+					int iTotalCellLength = grid.DefaultRowHeight * style.Text.Length + (style.Text.Length - 1) * headerLineMargin;
 					// A width reduced to zero or below by the arrow reserve skips the wrapped
 					// measurement and keeps the default height.
 					if ( actualClientSize.Width > 0 )
